@@ -45,6 +45,7 @@ namespace CytaRa
                 {
                     MessageBox.Show("更新失败", "", MessageBoxButton.OK, MessageBoxImage.Hand);
                     System.Windows.Application.Current.Shutdown();
+                    return;
                 }
                 this.GetZipFileTotalSize();
                 string targetPath = Directory.GetCurrentDirectory();
@@ -68,6 +69,7 @@ namespace CytaRa
                 {
                     MessageBox.Show("更新失败", "", MessageBoxButton.OK, MessageBoxImage.Hand);
                     System.Windows.Application.Current.Shutdown();
+                    return;
                 }
                 this.KillProcess(this.softName);
                 if (await Task.Run<bool>(() =>
