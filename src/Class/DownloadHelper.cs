@@ -121,6 +121,7 @@ namespace CytaRa.Class
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 foreach (string str3 in Directory.GetDirectories(sourcePath))
@@ -130,6 +131,7 @@ namespace CytaRa.Class
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }

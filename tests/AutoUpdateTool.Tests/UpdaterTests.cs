@@ -3,6 +3,7 @@ namespace CytaRa.Tests
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Reflection;
     using CytaRa.Class;
     using CytaRa.Model;
     using Xunit;
@@ -51,6 +52,16 @@ namespace CytaRa.Tests
                 Assert.True(DownloadHelper.DownloadZip(info.DownLoadUrl, this.folder));
                 Assert.Equal(this.zip, File.ReadAllBytes(Path.Combine(this.folder, "temp.zip")));
                 Assert.False(DownloadHelper.DownloadZip(info.DownLoadUrl, Path.Combine(this.folder, "missing")));
+            }
+
+            // A locked file in the app folder fails UnZip's copy instead of being skipped.
+            string unpacked = Directory.CreateDirectory(Path.Combine(this.folder, "temp")).FullName;
+            File.WriteAllText(Path.Combine(unpacked, "SeriesApp.exe"), "new");
+            string app = Directory.CreateDirectory(Path.Combine(this.folder, "app")).FullName;
+            MethodInfo copy = typeof(DownloadHelper).GetMethod("CopyDirectory", BindingFlags.NonPublic | BindingFlags.Static);
+            using (File.Open(app + @"\SeriesApp.exe", FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                Assert.Throws<TargetInvocationException>(() => copy.Invoke(null, new object[] { unpacked, app }));
             }
         }
 
