@@ -17,7 +17,7 @@ namespace CytaRa
         [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), STAThread, DebuggerNonUserCode()]
         public static void Main()
         {
-            App app = new CytaRa.App();
+            App app = new App();
             app.InitializeComponent();
             app.Run();
         }

@@ -33,8 +33,7 @@ namespace CytaRa
         {
             try
             {
-                string webPath = this.remotepath;
-                Tuple<bool, UpdateInfo> versionInfo = this.GetVersionInfo(webPath);
+                Tuple<bool, UpdateInfo> versionInfo = this.GetVersionInfo(this.remotepath);
                 if (versionInfo.Item1)
                 {
                     this.sourceUrl = versionInfo.Item2.DownLoadUrl;
@@ -143,16 +142,15 @@ namespace CytaRa
         private void GetZipFileTotalSize()
         {
             this.zipTotalSize = DownloadHelper.GetZipTotalSize(this.sourceUrl);
-            string zipUnit = this.zipUnit;
-            if (zipUnit != null)
+            if (this.zipUnit != null)
             {
-                if (!(zipUnit == "KB"))
+                if (this.zipUnit != "KB")
                 {
-                    if (zipUnit == "MB")
+                    if (this.zipUnit == "MB")
                     {
                         this.zipTotalSize = ((this.zipTotalSize / 1024.0) / 1024.0);
                     }
-                    else if (zipUnit == "GB")
+                    else if (this.zipUnit == "GB")
                     {
                         this.zipTotalSize = (((this.zipTotalSize / 1024.0) / 1024.0) / 1024.0);
                     }
@@ -178,24 +176,23 @@ namespace CytaRa
             {
                 if (this.zipTotalSize != 0.0)
                 {
-                    string zipUnit = this.zipUnit;
-                    if (zipUnit != null)
+                    if (this.zipUnit != null)
                     {
-                        if (zipUnit == "Byte")
+                        if (this.zipUnit == "Byte")
                         {
                             this.zipCompleteSize = Math.Round((double) new FileInfo(this.zipFile).Length, 2);
                         }
-                        else if (zipUnit == "KB")
+                        else if (this.zipUnit == "KB")
                         {
-                            this.zipCompleteSize = Math.Round((double) (((double) new FileInfo(this.zipFile).Length) / 1024.0), 2);
+                            this.zipCompleteSize = Math.Round(new FileInfo(this.zipFile).Length / 1024.0, 2);
                         }
-                        else if (zipUnit == "MB")
+                        else if (this.zipUnit == "MB")
                         {
-                            this.zipCompleteSize = Math.Round((double) ((((double) new FileInfo(this.zipFile).Length) / 1024.0) / 1024.0), 2);
+                            this.zipCompleteSize = Math.Round((new FileInfo(this.zipFile).Length / 1024.0) / 1024.0, 2);
                         }
-                        else if (zipUnit == "GB")
+                        else if (this.zipUnit == "GB")
                         {
-                            this.zipCompleteSize = Math.Round((double) (((((double) new FileInfo(this.zipFile).Length) / 1024.0) / 1024.0) / 1024.0), 2);
+                            this.zipCompleteSize = Math.Round(((new FileInfo(this.zipFile).Length / 1024.0) / 1024.0) / 1024.0, 2);
                         }
                     }
                     if (this.DownloadIsComplete)
@@ -205,7 +202,7 @@ namespace CytaRa
                     }
                     else
                     {
-                        this.proBar.Value = Convert.ToDouble((double) Math.Round((double) ((this.zipCompleteSize / this.zipTotalSize) * 100.0), 2));
+                        this.proBar.Value = Math.Round((this.zipCompleteSize / this.zipTotalSize) * 100.0, 2);
                     }
                 }
             }
@@ -222,7 +219,7 @@ namespace CytaRa
                 UpdateContent = "版本提供了丰富的功能...",
                 DownLoadUrl = this.sourceUrl,
                 Time = DateTime.Now.ToString(),
-                Size = Math.Round((double) (DownloadHelper.GetZipTotalSize(this.sourceUrl) / 1024.0), 3).ToString() + "KB",
+                Size = Math.Round(DownloadHelper.GetZipTotalSize(this.sourceUrl) / 1024.0, 3).ToString() + "KB",
                 DownloadFileUnit = "KB",
                 SoftName = "SeriesApp",
                 ToolVersion = "1.0.0",

@@ -95,7 +95,7 @@ namespace CytaRa.Class
             {
                 using (WebClient client = new WebClient())
                 {
-                    return (double)client.DownloadData(new Uri(zipUrl)).Length;
+                    return client.DownloadData(new Uri(zipUrl)).Length;
                 }
             }
             catch (Exception)

@@ -128,19 +128,18 @@ namespace CytaRa.Class
                 return null;
             }
             IEnumerable<XElement> enumerable = element.Elements();
-            UpdateInfo info = new UpdateInfo {
-                DownLoadUrl = enumerable.Where<XElement>(p => p.Name == "DownLoadUrl").Select<XElement, string>(x => x.Value).First<string>(),
-                Version = enumerable.Where<XElement>(p => p.Name == "Version").Select<XElement, string>(x => x.Value).First<string>(),
-                Size = enumerable.Where<XElement>(p => p.Name == "Size").Select<XElement, string>(x => x.Value).First<string>(),
-                Time = enumerable.Where<XElement>(p => p.Name == "Time").Select<XElement, string>(x => x.Value).First<string>(),
-                UpdateContent = enumerable.Where<XElement>(p => p.Name == "UpdateContent").Select<XElement, string>(x => x.Value).First<string>(),
-                DownloadFileUnit = enumerable.Where<XElement>(p => p.Name == "DownloadFileUnit").Select<XElement, string>(x => x.Value).First<string>(),
-                SoftName = enumerable.Where<XElement>(p => p.Name == "SoftName").Select<XElement, string>(x => x.Value).First<string>(),
-                AutoUpdateToolUrl = enumerable.Where<XElement>(p => p.Name == "AutoUpdateToolUrl").Select<XElement, string>(x => x.Value).First<string>(),
-                ToolVersion = enumerable.Where<XElement>(p => p.Name == "ToolVersion").Select<XElement, string>(x => x.Value).First<string>(),
-                VersionXml = enumerable.Where<XElement>(p => p.Name == "VersionXml").Select<XElement, string>(x => x.Value).First<string>()
+            return new UpdateInfo {
+                DownLoadUrl = enumerable.Where(p => p.Name == "DownLoadUrl").Select(x => x.Value).First(),
+                Version = enumerable.Where(p => p.Name == "Version").Select(x => x.Value).First(),
+                Size = enumerable.Where(p => p.Name == "Size").Select(x => x.Value).First(),
+                Time = enumerable.Where(p => p.Name == "Time").Select(x => x.Value).First(),
+                UpdateContent = enumerable.Where(p => p.Name == "UpdateContent").Select(x => x.Value).First(),
+                DownloadFileUnit = enumerable.Where(p => p.Name == "DownloadFileUnit").Select(x => x.Value).First(),
+                SoftName = enumerable.Where(p => p.Name == "SoftName").Select(x => x.Value).First(),
+                AutoUpdateToolUrl = enumerable.Where(p => p.Name == "AutoUpdateToolUrl").Select(x => x.Value).First(),
+                ToolVersion = enumerable.Where(p => p.Name == "ToolVersion").Select(x => x.Value).First(),
+                VersionXml = enumerable.Where(p => p.Name == "VersionXml").Select(x => x.Value).First()
             };
-            return info;
         }
     }
 }
