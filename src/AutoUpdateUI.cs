@@ -49,7 +49,7 @@ namespace CytaRa
                 this.GetZipFileTotalSize();
                 string targetPath = Directory.GetCurrentDirectory();
                 this.StartTimer();
-                bool flag = await Task.Run<bool>(() =>
+                bool isDownloaded = await Task.Run<bool>(() =>
                 {
                     try
                     {
@@ -60,9 +60,9 @@ namespace CytaRa
                         return false;
                     }
                 });
-                if (flag)
+                if (isDownloaded)
                 {
-                    this.DownloadIsComplete = flag;
+                    this.DownloadIsComplete = isDownloaded;
                 }
                 else
                 {

@@ -35,11 +35,11 @@ namespace CytaRa.Class
             try
             {
                 ZipHandler instance = ZipHandler.GetInstance();
-                string str = Path.Combine(sourcePath, "temp.zip");
+                string zipFile = Path.Combine(sourcePath, "temp.zip");
                 string path = Path.Combine(targetPath, "temp");
-                instance.UnpackAll(str, path, delegate (double num) {
+                instance.UnpackAll(zipFile, path, delegate (double percent) {
                     pBar.Dispatcher.Invoke(new Action(delegate {
-                        pBar.Value = num;
+                        pBar.Value = percent;
                     }));
                 });
                 if (Directory.Exists(Path.Combine(path, "SeriesApp")))
@@ -47,7 +47,7 @@ namespace CytaRa.Class
                     path = Path.Combine(path, "SeriesApp");
                 }
                 CopyDirectory(path, sourcePath);
-                File.Delete(str);
+                File.Delete(zipFile);
                 Directory.Delete(Path.Combine(targetPath, "temp"), true);
                 return true;
             }
@@ -59,14 +59,14 @@ namespace CytaRa.Class
 
         public static bool DownloadZip(string zipUrl, string targetDirPath)
         {
-            string address = Path.Combine(targetDirPath, "temp.zip");
+            string zipFile = Path.Combine(targetDirPath, "temp.zip");
             if (!Directory.Exists(targetDirPath))
             {
                 return false;
             }
             try
             {
-                new WebClient().DownloadFile(new Uri(zipUrl), address);
+                new WebClient().DownloadFile(new Uri(zipUrl), zipFile);
                 return true;
             }
             catch (Exception)
@@ -79,8 +79,8 @@ namespace CytaRa.Class
         {
             try
             {
-                string address = Path.Combine(targetPath, "VersionConfig.xml");
-                new WebClient().DownloadFile(new Uri(url), address);
+                string fileName = Path.Combine(targetPath, "VersionConfig.xml");
+                new WebClient().DownloadFile(new Uri(url), fileName);
                 return true;
             }
             catch (Exception)
@@ -112,21 +112,21 @@ namespace CytaRa.Class
                 {
                     Directory.CreateDirectory(targetPath);
                 }
-                foreach (string str in Directory.GetFiles(sourcePath))
+                foreach (string file in Directory.GetFiles(sourcePath))
                 {
                     try
                     {
-                        string destFileName = targetPath + @"\" + Path.GetFileName(str);
-                        File.Copy(str, destFileName, true);
+                        string destFileName = targetPath + @"\" + Path.GetFileName(file);
+                        File.Copy(file, destFileName, true);
                     }
                     catch (Exception)
                     {
                         throw;
                     }
                 }
-                foreach (string str3 in Directory.GetDirectories(sourcePath))
+                foreach (string directory in Directory.GetDirectories(sourcePath))
                 {
-                    CopyDirectory(str3, targetPath + @"\" + Path.GetFileName(str3));
+                    CopyDirectory(directory, targetPath + @"\" + Path.GetFileName(directory));
                 }
             }
             catch (Exception)

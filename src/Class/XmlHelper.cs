@@ -51,18 +51,18 @@ namespace CytaRa.Class
             {
                 XDocument document = new XDocument();
                 XElement element = new XElement("AutoConfig");
-                foreach (UpdateInfo info2 in info)
+                foreach (UpdateInfo item in info)
                 {
-                    element.SetElementValue("Version", info2.Version);
-                    element.SetElementValue("UpdateContent", info2.UpdateContent);
-                    element.SetElementValue("DownLoadUrl", info2.DownLoadUrl);
-                    element.SetElementValue("Time", info2.Time);
-                    element.SetElementValue("Size", info2.Size);
-                    element.SetElementValue("DownloadFileUnit", info2.DownloadFileUnit);
-                    element.SetElementValue("SoftName", info2.SoftName);
-                    element.SetElementValue("AutoUpdateToolUrl", info2.AutoUpdateToolUrl);
-                    element.SetElementValue("ToolVersion", info2.ToolVersion);
-                    element.SetElementValue("VersionXml", info2.VersionXml);
+                    element.SetElementValue("Version", item.Version);
+                    element.SetElementValue("UpdateContent", item.UpdateContent);
+                    element.SetElementValue("DownLoadUrl", item.DownLoadUrl);
+                    element.SetElementValue("Time", item.Time);
+                    element.SetElementValue("Size", item.Size);
+                    element.SetElementValue("DownloadFileUnit", item.DownloadFileUnit);
+                    element.SetElementValue("SoftName", item.SoftName);
+                    element.SetElementValue("AutoUpdateToolUrl", item.AutoUpdateToolUrl);
+                    element.SetElementValue("ToolVersion", item.ToolVersion);
+                    element.SetElementValue("VersionXml", item.VersionXml);
                 }
                 element.Save(path);
             }
@@ -102,10 +102,10 @@ namespace CytaRa.Class
             {
                 return null;
             }
-            IEnumerable<XElement> enumerable = element.Elements();
-            foreach (XElement element2 in enumerable)
+            IEnumerable<XElement> elements = element.Elements();
+            foreach (XElement child in elements)
             {
-                dictionary.Add(element2.Name.ToString(), element2.Value);
+                dictionary.Add(child.Name.ToString(), child.Value);
             }
             return dictionary;
         }
@@ -127,18 +127,18 @@ namespace CytaRa.Class
             {
                 return null;
             }
-            IEnumerable<XElement> enumerable = element.Elements();
+            IEnumerable<XElement> elements = element.Elements();
             return new UpdateInfo {
-                DownLoadUrl = enumerable.Where(p => p.Name == "DownLoadUrl").Select(x => x.Value).First(),
-                Version = enumerable.Where(p => p.Name == "Version").Select(x => x.Value).First(),
-                Size = enumerable.Where(p => p.Name == "Size").Select(x => x.Value).First(),
-                Time = enumerable.Where(p => p.Name == "Time").Select(x => x.Value).First(),
-                UpdateContent = enumerable.Where(p => p.Name == "UpdateContent").Select(x => x.Value).First(),
-                DownloadFileUnit = enumerable.Where(p => p.Name == "DownloadFileUnit").Select(x => x.Value).First(),
-                SoftName = enumerable.Where(p => p.Name == "SoftName").Select(x => x.Value).First(),
-                AutoUpdateToolUrl = enumerable.Where(p => p.Name == "AutoUpdateToolUrl").Select(x => x.Value).First(),
-                ToolVersion = enumerable.Where(p => p.Name == "ToolVersion").Select(x => x.Value).First(),
-                VersionXml = enumerable.Where(p => p.Name == "VersionXml").Select(x => x.Value).First()
+                DownLoadUrl = elements.Where(p => p.Name == "DownLoadUrl").Select(x => x.Value).First(),
+                Version = elements.Where(p => p.Name == "Version").Select(x => x.Value).First(),
+                Size = elements.Where(p => p.Name == "Size").Select(x => x.Value).First(),
+                Time = elements.Where(p => p.Name == "Time").Select(x => x.Value).First(),
+                UpdateContent = elements.Where(p => p.Name == "UpdateContent").Select(x => x.Value).First(),
+                DownloadFileUnit = elements.Where(p => p.Name == "DownloadFileUnit").Select(x => x.Value).First(),
+                SoftName = elements.Where(p => p.Name == "SoftName").Select(x => x.Value).First(),
+                AutoUpdateToolUrl = elements.Where(p => p.Name == "AutoUpdateToolUrl").Select(x => x.Value).First(),
+                ToolVersion = elements.Where(p => p.Name == "ToolVersion").Select(x => x.Value).First(),
+                VersionXml = elements.Where(p => p.Name == "VersionXml").Select(x => x.Value).First()
             };
         }
     }
