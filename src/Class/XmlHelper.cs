@@ -35,7 +35,6 @@ namespace CytaRa.Class
         {
             if (!string.IsNullOrEmpty(path) && (dic != null))
             {
-                XDocument document = new XDocument();
                 XElement element = new XElement("AutoConfig");
                 foreach (KeyValuePair<string, string> pair in dic)
                 {
@@ -49,7 +48,6 @@ namespace CytaRa.Class
         {
             if (!string.IsNullOrEmpty(path) && (info != null))
             {
-                XDocument document = new XDocument();
                 XElement element = new XElement("AutoConfig");
                 foreach (UpdateInfo item in info)
                 {
